@@ -1,0 +1,16 @@
+using Agilent.B1500.DataModels;
+using System;
+
+namespace Agilent.B1500.Test.Bench
+{
+    /// <summary>
+    /// Returns the unit that the callback assigns to the SMU port.
+    /// </summary>
+    public sealed class GetN1272ASmuFunctionImplementation : GetN1272AUnitFunctionImplementation
+    {
+        public GetN1272ASmuFunctionImplementation(Func<IDescriptor> getUnit) : base(getUnit)
+        {
+            return;
+        }
+    }
+}
