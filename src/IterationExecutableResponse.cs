@@ -113,6 +113,11 @@ public class IterationExecutableResponse
         {
             // Target is kept as raw inner XML, markup included.
             target = reader.ReadInnerXml();
+            // ReadInnerXml has already moved to the next node, which the caller's Read would skip.
+            if (reader.NodeType == XmlNodeType.Element)
+            {
+                ReadParameter(reader);
+            }
         }
     }
 

@@ -210,7 +210,7 @@ public class PresetTestSetupFixture : TestSetupFixture, IPresetTestSetupFixture 
           || ExportParametersEnabled) {
             // The first run never waits. Every later run waits for the previous export, and it
             // blocks forever if no export completes.
-            if (i > 0 || n > 0) {
+            if (subjected > 0) {
                   exportFileReady.WaitOne();
                   exportFileReady.Reset();
             }

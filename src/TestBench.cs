@@ -97,6 +97,8 @@ namespace Agilent.B1500.Test.Bench
             // work in progress.
             fixtures.SetAbortPredicate(console.IsAborting);
 
+            console.ActiveChanged += SetupThermometer;
+
             analysisSuiteManager = new AnalysisSuiteManager();
 
             this.analysisControl = analysisControl;
@@ -251,7 +253,9 @@ namespace Agilent.B1500.Test.Bench
                 fixtures.MatrixManipulationService.SetStoreTestSetupMethod(null);
                 fixtures.MatrixManipulationService.SetAssertUniquenessMethod(null);
 
+                console.ActiveChanged -= SetupThermometer;
                 console.Dispose();
+                thermometer.Abort();
                 thermometer.Dispose();
                 fixtures.Dispose();
 

@@ -410,6 +410,6 @@ namespace Agilent.B1500.Test.Bench
         private static PrimitiveTestPluginProviderGroupProvider primPluginProvider;
         private static ResourceQualifierSetProvider qualifierSetProvider;
         private static PrimitiveTestSetupConverter converter;
-        private static Agilent.B1500.Test.Methods.TracerTest.TracerTestSetupConverter tracerTestConverter;
+        private static TracerTestSetupConverter tracerTestConverter;
     }
 }

@@ -61,8 +61,6 @@ public class ThermometerIterationWaiter : AutoMarshalByRefObject,
         {
             return IterationWaiter.Action.Trig;
         }
-        thermometer.QueryTemperature();
-
         SetWaitingStatus(IterationWaiter.State.BeforeInterlock);
 
         try
@@ -75,6 +73,7 @@ public class ThermometerIterationWaiter : AutoMarshalByRefObject,
 
             for (; ; )
             {
+                thermometer.QueryTemperature();
                 double temp = GetTemperature(trigger);
                 if (Evaluate(trigger, temp))
                 {

@@ -137,7 +137,7 @@ namespace Agilent.B1500.Test.Bench
         /// </summary>
         public override bool SetUp(TestSetup setup, AnalysisSuite analysis)
         {
-            return base.SetUp(setup);
+            return SetUp(setup);
         }
 
         public bool SetUp(TracerTestSetup setup)
