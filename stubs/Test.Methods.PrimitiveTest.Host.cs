@@ -309,7 +309,7 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest
 
     public static class MatrixFunctionProvider
     {
-        public static Function[] CreateMatrixFunctionSet(object matrix)
+        public static Function[] CreateMatrixFunctionSet(Instrumentation.Models.Spa.Primitives.Matrix matrix)
         {
             return new Function[0];
         }
