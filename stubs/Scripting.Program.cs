@@ -41,7 +41,11 @@ namespace Agilent.B1500.Scripting.Program
         {
             ProgramComponentProviderSets = new ProgramComponentProviderSetCollection();
             ProgramComponentProviderGroupSet = new ProgramComponentProviderGroupSet();
+            Calls = new List<string>();
         }
+
+        // The keywords of the program components the procedure calls, e.g. "Application Test:Name".
+        public List<string> Calls { get; private set; }
 
         public ProgramComponentProviderSetCollection ProgramComponentProviderSets { get; private set; }
 
@@ -52,6 +56,19 @@ namespace Agilent.B1500.Scripting.Program
         public void SetupBuiltinProgramComponentProviderSet(ProgramComponentProviderSet set)
         {
             BuiltinProgramComponentProviderSet = set;
+        }
+
+        // An imported procedure calling a component no provider group knows cannot be loaded.
+        internal void ResolveCalls()
+        {
+            foreach (string keyword in Calls)
+            {
+                if (!ProgramComponentProviderGroupSet.Exists(g => g.HasProgramComponentProvider(keyword)))
+                {
+                    int index = keyword.IndexOf(ProgramComponentProvider.Separator);
+                    throw new UnknownProgramComponentImportedException(index < 0 ? "" : keyword.Substring(0, index), keyword);
+                }
+            }
         }
     }
 

@@ -138,6 +138,7 @@ namespace Agilent.B1500.Test.Methods.ApplicationTest
             if (ExternalContext.PluginImportController != null)
             {
                 ExternalContext.PluginImportController.PresetPlugins(Procedure);
+                Procedure.ResolveCalls();
             }
         }
 
@@ -146,6 +147,7 @@ namespace Agilent.B1500.Test.Methods.ApplicationTest
             definition = new Transport.TestDefinition { Name = Profile.Name, Description = Profile.Description };
             definition.TargetModels.AddRange(Profile.TargetModels);
             definition.Categories.AddRange(Profile.Categories.Select(c => new Transport.TestParameter { Name = c.Name, Value = c.Enabled.ToString() }));
+            definition.Calls.AddRange(Procedure.Calls);
         }
 
         internal void Read(Transport.TestDefinition definition)
@@ -153,6 +155,8 @@ namespace Agilent.B1500.Test.Methods.ApplicationTest
             Profile = new ApplicationTestProfile(definition.Name, definition.Description);
             Profile.AddTargetModels(definition.TargetModels.ToArray());
             Profile.Categories.AddRange(definition.Categories.Select(c => new ApplicationTestCategory { Name = c.Name, Enabled = bool.Parse(c.Value) }));
+            Procedure.Calls.Clear();
+            Procedure.Calls.AddRange(definition.Calls);
         }
     }
 

@@ -26,9 +26,21 @@ namespace Agilent.B1500.Test.Methods.PrimitiveTest
         {
         }
 
+        // Labels each resource of the analyzer with the name of the parameter that uses it.
         public ResourceLabelTable CreateResourceLabels()
         {
-            return new ResourceLabelTable();
+            var labels = new ResourceLabelTable();
+            foreach (ResourceDescriptor resource in Instrumentation.Models.Spa.Primitives.GlobalContext.Context.GetResourceDescriptors())
+            {
+                foreach (var p in Parameters)
+                {
+                    if (p.Value == resource.Name)
+                    {
+                        labels[resource] = p.Key;
+                    }
+                }
+            }
+            return labels;
         }
     }
 

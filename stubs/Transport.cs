@@ -34,6 +34,7 @@ namespace Agilent.B1500.Transport
         {
             TargetModels = new List<string>();
             Categories = new List<TestParameter>();
+            Calls = new List<string>();
         }
 
         public string Name { get; set; }
@@ -43,6 +44,8 @@ namespace Agilent.B1500.Transport
         public List<string> TargetModels { get; set; }
 
         public List<TestParameter> Categories { get; set; }
+
+        public List<string> Calls { get; set; }
     }
 
     public class TestDefinitionReadOnlyCollection : ReadOnlyCollection<TestDefinition>
