@@ -25,17 +25,21 @@ namespace Example
             bench.Fixtures.Working = primitive;
 
             IConsole console = bench.Console;
-            bench.Fixtures.SetupRecorded += delegate(object sender, TestRecord.EventArgs e)
-            {
-                Print(e.Record);
-            };
-
             console.Run();
             WaitForIdling(console);
             if (console.RuntimeException != null)
             {
                 System.Console.WriteLine("error: {0}", console.RuntimeException.Message);
             }
+            else
+            {
+                Print(console.LastRecord);
+            }
+
+            bench.Fixtures.SetupRecorded += delegate(object sender, TestRecord.EventArgs e)
+            {
+                Print(e.Record);
+            };
 
             console.Iteration.ResetCountOnStart = true;
             console.Iteration.BreakingOnCount = true;
