@@ -83,10 +83,10 @@ namespace Agilent.B1500.Test.Bench.Tests
         }
 
         /// <summary>
-        /// Answers each data block as the host does until the console is idle again; returns the
-        /// number of blocks answered.
+        /// Answers each data block as the host does until the console is idle again, reporting
+        /// its export too when exporting; returns the number of blocks answered.
         /// </summary>
-        protected int AnswerUntilIdling()
+        protected int AnswerUntilIdling(bool exporting = false)
         {
             int blocks = 0;
             DateTime limit = DateTime.Now + Timeout;
@@ -97,6 +97,10 @@ namespace Agilent.B1500.Test.Bench.Tests
                 {
                     blocks++;
                     Console.DataReadySyncer.Set();
+                    if (exporting)
+                    {
+                        Console.ExportFileExecuted();
+                    }
                 }
             }
             return blocks;

@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 using System.Linq;
 
@@ -44,7 +43,7 @@ namespace Agilent.B1500.Test.Bench.Tests
             records.Clear();
             Console.AutoExcelExportEnabled = true;
             Console.Run();
-            Assert.Equal(3, AnswerAndExportUntilIdling());
+            Assert.Equal(3, AnswerUntilIdling(true));
             Assert.Null(Console.RuntimeException);
             Assert.Equal(new[] { "B", "B", "C" }, Leaves);
         }
@@ -75,26 +74,6 @@ namespace Agilent.B1500.Test.Bench.Tests
             PrimitiveTestSetup setup = Bench.Fixtures.PrimitiveTest.Catalog[0].CreateSetup();
             setup.Title = name;
             Bench.OnhandSetups.EffectiveList.Sequence.Add(new TestSetupSequenceItem(setup, subjected) { TestRepeatCount = repeat });
-        }
-
-        /// <summary>
-        /// Answers each data block and then reports its export as the host does.
-        /// </summary>
-        private int AnswerAndExportUntilIdling()
-        {
-            int blocks = 0;
-            DateTime limit = DateTime.Now + Timeout;
-            while (Console.State != States.Idling)
-            {
-                Assert.True(DateTime.Now < limit, "the console did not return to Idling");
-                if (Console.DataReadyAsserter.WaitOne(TimeSpan.FromMilliseconds(20)))
-                {
-                    blocks++;
-                    Console.DataReadySyncer.Set();
-                    Console.ExportFileExecuted();
-                }
-            }
-            return blocks;
         }
     }
 }
