@@ -216,8 +216,9 @@ namespace Agilent.B1500.Test.Bench
 		}
 
 		/// <summary>
-		/// Does nothing unless the state is Busy or Iterating. A NullReferenceException is
+		/// Does nothing unless the state is Busy, Iterating or Aborting. A NullReferenceException is
 		/// swallowed because working can already be null when the worker thread has just finished.
+		/// A further call while Aborting aborts the iteration again, which force-kills its helpers.
 		/// </summary>
 		public void Abort()
 		{
@@ -238,6 +239,9 @@ namespace Agilent.B1500.Test.Bench
 						}
 						catch (NullReferenceException)
 						{}
+						break;
+					case States.Aborting:
+						iteration.Abort();
 						break;
 				}
 			}

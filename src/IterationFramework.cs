@@ -511,8 +511,8 @@ public class IterationFramework : FunctionModule, IIterationFramework, ITestInfo
     aborting = true;
     waiter.Abort();
     // The first call only checks for helpers still running and switches the delegate to a forced
-    // kill, so killing happens on a later Abort call. Execute's own poll also kills the running
-    // helper.
+    // kill, so killing happens on a later Abort call, which the console makes when aborted again.
+    // Execute's own poll kills a running helper only after the helper has closed its output.
     abortExecutables();
   }
 

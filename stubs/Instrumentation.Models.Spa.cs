@@ -56,7 +56,7 @@ namespace Agilent.B1500.Instrumentation.Models.Spa.Functions
         public event EventHandler ActiveChanged { add { } remove { } }
         public int Channels { get { return 2; } }
         public bool DoINeedStart { get { return true; } }
-        public string Format { get; set; } = "CH1 {0}[C], CH2 {1}[C], CH1-CH2 {2}[C]";
+        public string Format { get; set; } = " CH1 {0}[C], CH2 {1}[C], CH1-CH2 {2}[C]";
         public TimeSpan Interval { get; set; } = TimeSpan.FromMilliseconds(100);
         public bool TimesOut { get; set; }
 

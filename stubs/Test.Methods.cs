@@ -88,6 +88,8 @@ namespace Agilent.B1500.Test.Methods
 
         public bool Run()
         {
+            // An abort counts only for the run it comes in, as an instrument ignores it while idle.
+            aborted = false;
             analysis = AnalysisSuiteManager.CreateAnalysisSuite();
             analysis.Setup.Title = Title;
             Track(analysis);
@@ -100,9 +102,7 @@ namespace Agilent.B1500.Test.Methods
             {
                 DataSealed(this, args);
             }
-            bool done = !aborted;
-            aborted = false;
-            return done;
+            return !aborted;
         }
 
         public void Abort()

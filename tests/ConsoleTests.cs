@@ -181,10 +181,10 @@ namespace Agilent.B1500.Test.Bench.Tests
     public class ConsoleSupervisionTests : BenchFixture
     {
         [Fact]
-        public void DebugModeIsBusyWithoutRunUntilCleared()
+        public void DebugModeIsBusyWithoutRunUntilClearedAndAnAbortInItSparesTheNextRun()
         {
             ApplicationTestSetupFixture application = Bench.Fixtures.ApplicationTest;
-            application.SetUpForDebugging(new ApplicationTestDefinition(), false);
+            application.SetUpForDebugging(new ApplicationTestDefinition());
             Bench.Fixtures.Working = application;
             int idled = Ports.IdleCount;
 
@@ -193,10 +193,15 @@ namespace Agilent.B1500.Test.Bench.Tests
             Assert.False(Console.DataReadyAsserter.WaitOne(TimeSpan.FromMilliseconds(300)));
             Assert.True(application.Setup.Debugging);
 
+            // An abort while debugging ends with the session and spares the next run.
+            Console.Abort();
             Console.ClearDebugMode();
             Assert.Equal(States.Idling, Console.State);
             Assert.False(application.Setup.Debugging);
             Assert.Equal(idled + 1, Ports.IdleCount);
+            Console.Run();
+            Assert.Equal(1, AnswerUntilIdling());
+            Assert.NotNull(Console.LastRecord);
         }
 
         [Fact]

@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Threading;
 
 using Agilent.B1500.Test.Bench.ServiceInterface;
 using Agilent.B1500.Test.Products;
@@ -149,6 +150,23 @@ namespace Agilent.B1500.Test.Bench.Tests
             Assert.All(records, r => Assert.NotNull(Bench.Records.QueryResult(r)));
         }
 
+        [Fact]
+        public void SecondAbortKillsAHelperThatKeepsRunning()
+        {
+            string started = Path.Combine(folder, "started");
+            Console.Iteration.MaxCount = 1;
+            Console.Iteration.Preprocessor.Path = WriteHelper("touch " + started + "\nexec sleep 30");
+            Console.StartIteration();
+            WaitFor(() => File.Exists(started), "the helper to start");
+
+            Console.Abort();
+            Thread.Sleep(300);
+            Assert.Equal(States.Aborting, Console.State);
+            Console.Abort();
+            Assert.Equal(0, AnswerUntilIdling());
+            Assert.IsType<IterationAbortedException>(Console.RuntimeException);
+        }
+
         private void Answer(int blocks)
         {
             for (int i = 0; i < blocks; i++)
@@ -159,14 +177,14 @@ namespace Agilent.B1500.Test.Bench.Tests
         }
 
         /// <summary>
-        /// A helper program that prints the reply on one line: its target and break flag are the
-        /// two arguments.
+        /// A helper program that by default prints the reply on one line: its target and break
+        /// flag are the two arguments.
         /// </summary>
-        private string WriteHelper()
+        private string WriteHelper(string body = "echo \"<Response><Target>$1</Target><Break>$2</Break></Response>\"")
         {
             Directory.CreateDirectory(folder);
             string path = Path.Combine(folder, "helper.sh");
-            File.WriteAllText(path, "#!/bin/sh\necho \"<Response><Target>$1</Target><Break>$2</Break></Response>\"\n");
+            File.WriteAllText(path, "#!/bin/sh\n" + body + "\n");
             Process.Start("chmod", "+x " + path).WaitForExit();
             return path;
         }

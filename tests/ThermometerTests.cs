@@ -25,12 +25,12 @@ namespace Agilent.B1500.Test.Bench.Tests
         public void RecordsAndTheScriptFunctionFollowTheThermometerAlsoOnAReopenedBench()
         {
             StandIn.Temperatures = new double[] { 30.0, 20.0 };
-            AssertRunReads("CH1 30.0[C], CH2 20.0[C], CH1-CH2 10.0[C]", 20.0);
+            AssertRunReads(" CH1 30.0[C], CH2 20.0[C], CH1-CH2 10.0[C]", 20.0);
 
             Provider.CloseTestBench();
             Bench = (TestBench)Provider.CreateTestBench();
             StandIn.Temperatures = new double[] { 41.0, 35.5 };
-            AssertRunReads("CH1 41.0[C], CH2 35.5[C], CH1-CH2 5.5[C]", 35.5);
+            AssertRunReads(" CH1 41.0[C], CH2 35.5[C], CH1-CH2 5.5[C]", 35.5);
         }
 
         [Fact]
@@ -46,7 +46,7 @@ namespace Agilent.B1500.Test.Bench.Tests
             Console.DataReadySyncer.Set();
             AnswerUntilIdling();
 
-            Assert.StartsWith("CH1 25.0[C]", Console.LastRecord.TestTarget);
+            Assert.StartsWith(" CH1 25.0[C]", Console.LastRecord.TestTarget);
             Assert.Equal(50.0, Thermometer.GetTemperature(1));
             StandIn.Temperatures = new double[] { 60.0, 25.0 };
             WaitFor(() => Thermometer.GetTemperature(1) == 60.0, "polling to resume");
