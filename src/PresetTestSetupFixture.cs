@@ -49,7 +49,7 @@ public class PresetTestSetupFixture : TestSetupFixture, IPresetTestSetupFixture 
   }
   #endregion
 
-  bool quicktestrun = true;
+  bool quicktestrun = false;
 
   #region インスタンス構築
   public PresetTestSetupFixture(ITestInfo info, ISetupContext context , AnalysisSuiteControl analysisControl,

@@ -40,8 +40,23 @@ namespace Agilent.B1500.Test.Bench.Tests
             Assert.Equal(1, AnswerUntilIdling());
             Assert.Equal(new[] { "C" }, Leaves);
 
+            // A key holds for one pass, so an iteration with export chooses again while the
+            // iteration waits for the export; each notice reaches the iteration.
             records.Clear();
             Console.AutoExcelExportEnabled = true;
+            Assert.True(preset.SetUp("C"));
+            Console.Iteration.MaxCount = 2;
+            Console.StartIteration();
+            Assert.True(Console.DataReadyAsserter.WaitOne(Timeout));
+            Console.DataReadySyncer.Set();
+            WaitFor(() => Console.Iteration.Count == 1, "the first pass");
+            Assert.True(preset.SetUp("B"));
+            Console.ExportFileExecuted();
+            Assert.Equal(1, AnswerUntilIdling(true));
+            Assert.Null(Console.RuntimeException);
+            Assert.Equal(new[] { "C", "B" }, Leaves);
+
+            records.Clear();
             Console.Run();
             Assert.Equal(3, AnswerUntilIdling(true));
             Assert.Null(Console.RuntimeException);
