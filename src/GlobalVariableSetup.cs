@@ -30,7 +30,7 @@ namespace Agilent.B1500.Test.Bench
         public GlobalVariableDefinitionSet Variables
         {
             get { return definitionSet; }
-            set { definitionSet = value; }
+            set { definitionSet = value; setEditBuffer(); }
         }
         #endregion
 

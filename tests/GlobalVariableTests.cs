@@ -47,8 +47,12 @@ namespace Agilent.B1500.Test.Bench.Tests
             Bench = (TestBench)Provider.CreateTestBench();
             Assert.Equal(1.5, GlobalVariableProvider.Variables["GVariable1"]);
             Assert.Equal("W17", GlobalVariableProvider.Variables["Lot"]);
-            Setup.Revert();
             Assert.Equal(new[] { "GVariable1", "Lot" }, Setup.DefinitionSetForEdit.Variables.Select(v => v.Name));
+            Assert.False(Setup.IsModified());
+            GlobalVariableProvider.Clear();
+            Setup.PerformSave();
+            Assert.Equal(1.5, GlobalVariableProvider.Variables["GVariable1"]);
+            Assert.Equal("W17", GlobalVariableProvider.Variables["Lot"]);
         }
 
         [Fact]
