@@ -52,8 +52,6 @@ namespace Example
             }
 
             new TestBenchProvider().CloseTestBench();
-            // The console's worker threads live as long as the process.
-            Environment.Exit(0);
             return 0;
         }
 

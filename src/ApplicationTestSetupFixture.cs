@@ -57,7 +57,8 @@ namespace Agilent.B1500.Test.Bench
         /// prefetch.
         /// </summary>
         private AutoResetEvent prefetchAsserter;
-        private bool disposed;
+        private Thread prefetcher;
+        private volatile bool disposed;
 
         /// <summary>
         /// Named mutexes are shared by every instance in this process and by other processes that
@@ -149,12 +150,11 @@ namespace Agilent.B1500.Test.Bench
 
             // Created unsignaled so the prefetch thread waits until the first SetUp.
             prefetchAsserter = new AutoResetEvent( false );
-            // The thread loops forever and is never marked as a background thread, so it can keep
-            // the process alive after Dispose. Dispose neither stops it nor closes
-            // prefetchAsserter.
+            // The thread loops until Dispose, which ends it and then closes prefetchAsserter.
             Thread t = new Thread( new ThreadStart( prefetchProcedure ) );
             t.Priority = ThreadPriority.BelowNormal;
             t.Start();
+            prefetcher = t;
         }
 
         /// <summary>
@@ -185,6 +185,10 @@ namespace Agilent.B1500.Test.Bench
             catalogMutex = null;
 
             disposed = true;
+            // Wakes the prefetch thread so that it sees disposed and ends.
+            prefetchAsserter.Set();
+            prefetcher.Join();
+            prefetchAsserter.Close();
         }
 
         /// <summary>
@@ -582,9 +586,7 @@ namespace Agilent.B1500.Test.Bench
         /// </exception>
         public void DeleteDefinition( Atsif.IApplicationTestDescriptor descriptor )
         {
-            // Lock order here is catalogMutex first, then setupMutex. DeleteSetupDefinition takes
-            // them in the reverse order, so the two running at once on different threads can
-            // deadlock.
+            // Lock order here is catalogMutex first, then setupMutex, as in DeleteSetupDefinition.
             catalogMutex.WaitOne();
 
             // The transaction is begun under catalogMutex, so catalog transactions of this fixture
@@ -620,13 +622,14 @@ namespace Agilent.B1500.Test.Bench
                 {
                     // Rolls back the deletion; any other catalogs are not changed.
                     transaction.Rollback();
+                    transaction = null;
                     throw;
                 }
             }
             finally
             {
-                // Commit runs in finally, so it also runs after a rollback on the failure path.
-                transaction.Commit();
+                // Commit runs in finally, unless the failure path has rolled the transaction back.
+                if ( transaction != null ) transaction.Commit();
                 catalogMutex.ReleaseMutex();
             }
         }
@@ -641,7 +644,9 @@ namespace Agilent.B1500.Test.Bench
         public void DeleteSetupDefinition()
         {
             // The setup is read under setupMutex so it cannot change between the null check and
-            // the removal.
+            // the removal. catalogMutex is taken first, in the order DeleteDefinition and
+            // ImportSetup take them, so the three cannot deadlock one another.
+            catalogMutex.WaitOne();
             setupMutex.WaitOne();
 
             Lib.ITransaction transaction = Lib.LibraryManager.BeginTransaction();
@@ -650,7 +655,7 @@ namespace Agilent.B1500.Test.Bench
                 try
                 {
                     // With no working setup there is nothing to delete; the finally block still
-                    // commits an empty transaction and releases the mutex.
+                    // commits an empty transaction and releases the mutexes.
                     if ( setup == null )
                         return;
 
@@ -683,13 +688,15 @@ namespace Agilent.B1500.Test.Bench
                 {
                     // Rolls back the deletion; any other catalogs are not changed.
                     transaction.Rollback();
+                    transaction = null;
                     throw;
                 }
             }
             finally
             {
-                transaction.Commit();
+                if ( transaction != null ) transaction.Commit();
                 setupMutex.ReleaseMutex();
+                catalogMutex.ReleaseMutex();
             }
         }
 
@@ -935,11 +942,12 @@ namespace Agilent.B1500.Test.Bench
             {
                 // Rolls back the storing; any other catalogs are not changed.
                 transaction.Rollback();
+                transaction = null;
                 throw;
             }
             finally
             {
-                transaction.Commit();
+                if ( transaction != null ) transaction.Commit();
                 catalogMutex.ReleaseMutex();
             }
         }
@@ -1010,12 +1018,13 @@ namespace Agilent.B1500.Test.Bench
                 {
                     // Rolls back the import; any other catalogs are not changed.
                     transaction.Rollback();
+                    transaction = null;
                     throw;
                 }
             }
             finally
             {
-                transaction.Commit();
+                if ( transaction != null ) transaction.Commit();
                 catalogMutex.ReleaseMutex();
             }
         }
@@ -1115,12 +1124,13 @@ namespace Agilent.B1500.Test.Bench
                 {
                     // Rolls back the update; any other catalogs are not changed.
                     transaction.Rollback();
+                    transaction = null;
                     throw;
                 }
             }
             finally
             {
-                transaction.Commit();
+                if ( transaction != null ) transaction.Commit();
                 catalogMutex.ReleaseMutex();
             }
         }
@@ -1270,11 +1280,12 @@ namespace Agilent.B1500.Test.Bench
             {
                 // Rolls back the import; any other catalogs are not changed.
                 transaction.Rollback();
+                transaction = null;
                 throw;
             }
             finally
             {
-                transaction.Commit();
+                if ( transaction != null ) transaction.Commit();
                 catalogMutex.ReleaseMutex();
             }
         }
@@ -1383,7 +1394,7 @@ namespace Agilent.B1500.Test.Bench
 
         private void prefetchProcedure()
         {
-            while ( true )
+            while ( !disposed )
             {
                 // Blocks until SetUp signals. It reads setup without setupMutex, so it may
                 // prefetch a setup that was replaced, or skip one that was just cleared.

@@ -130,6 +130,9 @@ namespace Agilent.B1500.Test.Bench
 			// Set first so that a thread waiting in AssertDataReady stops looping.
 			disposing = true;
 			Abort();
+			// Wakes both workers, which end once the current run is over.
+			runWorkingSetupAsserter.Set();
+			iterateWorkingSetupAsserter.Set();
 
 			externalResourceControl.ActiveChanged -= ResumeSpaIdlingErrorHandling;
 			externalResourceControl.CommandIssuing -= SuspendSpaIdlingErrorHandling;
@@ -467,15 +470,16 @@ namespace Agilent.B1500.Test.Bench
 		}
 
 		/// <summary>
-		/// Worker loop that lives for the life of the process and is released once per Run or RunOn
+		/// Worker loop that lives until Dispose and is released once per Run or RunOn
 		/// through runWorkingSetupAsserter. The finally block always returns the console to Idling
-		/// and commits the library transaction, even after a failure.
+		/// and commits the library transaction unless a library failure rolled it back.
 		/// </summary>
 		private void RunWorkingTestSetup()
 		{
 			do
 			{
 				runWorkingSetupAsserter.WaitOne();
+				if (disposing) return;
 				var transaction = Library.LibraryManager.BeginTransaction();
 				EnableSpaErrorHandling();
 				try
@@ -504,9 +508,10 @@ namespace Agilent.B1500.Test.Bench
 				}
 				catch (Library.ServiceInterface.FunctionLibraryException e)
 				{
-					// Only a function-library failure rolls back the transaction. The Commit in
-					// the finally block still runs afterwards.
+					// Only a function-library failure rolls back the transaction, and the finally
+					// block then does not commit it.
 					transaction.Rollback();
+					transaction = null;
 					SetRuntimeException(e);
 				}
 				catch (Nls.NlsException e)
@@ -541,7 +546,7 @@ namespace Agilent.B1500.Test.Bench
 						}
 						finally
 						{
-							transaction.Commit();
+							if (transaction != null) transaction.Commit();
 							stateMutex.ReleaseMutex();
 						}
 					}
@@ -562,6 +567,7 @@ namespace Agilent.B1500.Test.Bench
 			do
 			{
 				iterateWorkingSetupAsserter.WaitOne();
+				if (disposing) return;
 				var transaction = Library.LibraryManager.BeginTransaction();
 				EnableSpaErrorHandling();
 				try
@@ -600,6 +606,7 @@ namespace Agilent.B1500.Test.Bench
 				catch (Library.ServiceInterface.FunctionLibraryException e)
 				{
 					transaction.Rollback();
+					transaction = null;
 					SetRuntimeException(e);
 				}
 				catch (Nls.NlsException e)
@@ -632,7 +639,7 @@ namespace Agilent.B1500.Test.Bench
 						}
 						finally
 						{
-							transaction.Commit();
+							if (transaction != null) transaction.Commit();
 							stateMutex.ReleaseMutex();
 						}
 					}
@@ -908,9 +915,11 @@ namespace Agilent.B1500.Test.Bench
 		public void ExportFileExecuted()
 		{
 			Boolean wasWorking = false;
+			// Read once, because the worker thread clears working when its run ends.
+			TestSetupFixture exporting = working;
 
-			if (working != null)
-				wasWorking = working.ExportFileExecuted();
+			if (exporting != null)
+				wasWorking = exporting.ExportFileExecuted();
 
 			// Forwarded to the iteration when the fixture did not handle it, or when aborting.
 			if ( !wasWorking || state == States.Aborting)

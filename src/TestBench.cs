@@ -355,8 +355,8 @@ namespace Agilent.B1500.Test.Bench
         }
 
         /// <summary>
-        /// The suite is written back together with the setup the fixtures bound to it. Commit runs
-        /// in finally even after a rollback.
+        /// The suite is written back together with the setup the fixtures bound to it. Any failure
+        /// rolls the transaction back, and only a success commits it.
         /// </summary>
         public void StoreAnalysis(IAnalysisSuite suite)
         {
@@ -365,14 +365,15 @@ namespace Agilent.B1500.Test.Bench
             {
                 TestResultManager.Records.Modify(suite, fixtures.FindBoundSetup(suite));
             }
-            catch (FunctionLibraryException)
+            catch
             {
                 transaction.Rollback();
+                transaction = null;
                 throw;
             }
             finally
             {
-                transaction.Commit();
+                if (transaction != null) transaction.Commit();
             }
         }
 
@@ -383,14 +384,15 @@ namespace Agilent.B1500.Test.Bench
             {
                 StoreAsOnhandSetup(fixtures.Working.Setup);
             }
-            catch (FunctionLibraryException)
+            catch
             {
                 transaction.Rollback();
+                transaction = null;
                 throw;
             }
             finally
             {
-                transaction.Commit();
+                if (transaction != null) transaction.Commit();
             }
         }
 

@@ -92,14 +92,15 @@ namespace Agilent.B1500.Test.Bench
                     options = null;
                 }
             }
-            catch (FunctionLibraryException)
+            catch
             {
                 transaction.Rollback();
+                transaction = null;
                 throw;
             }
             finally
             {
-                transaction.Commit();
+                if (transaction != null) transaction.Commit();
             }
         }
 
@@ -130,14 +131,15 @@ namespace Agilent.B1500.Test.Bench
 
                 ResetSubordinates();
             }
-            catch (FunctionLibraryException)
+            catch
             {
                 transaction.Rollback();
+                transaction = null;
                 throw;
             }
             finally
             {
-                transaction.Commit();
+                if (transaction != null) transaction.Commit();
             }
         }
 
@@ -198,14 +200,15 @@ namespace Agilent.B1500.Test.Bench
                     globalVariables = RecallGlobalVariables();
                 }
             }
-            catch (FunctionLibraryException)
+            catch
             {
                 transaction.Rollback();
+                transaction = null;
                 throw;
             }
             finally
             {
-                transaction.Commit();
+                if (transaction != null) transaction.Commit();
             }
         }
 

@@ -104,6 +104,34 @@ namespace Agilent.B1500.Test.Bench.Tests
         }
 
         [Fact]
+        public void DeletingTheWorkingSetupWhileDeletingADefinitionDoesNotDeadlock()
+        {
+            IApplicationTestDescriptor other = Store("Other");
+            DateTime end = DateTime.Now.AddSeconds(3);
+            Thread deleting = new Thread(() =>
+            {
+                while (DateTime.Now < end)
+                {
+                    Fixture.DeleteDefinition(other);
+                }
+            });
+            Thread working = new Thread(() =>
+            {
+                while (DateTime.Now < end)
+                {
+                    Fixture.SetUp(Store("Working"));
+                    Fixture.DeleteSetupDefinition();
+                }
+            });
+            deleting.IsBackground = working.IsBackground = true;
+            deleting.Start();
+            working.Start();
+
+            Assert.True(deleting.Join(Timeout) && working.Join(Timeout), "the fixture deadlocked");
+            Assert.Equal(0, Catalog.Count);
+        }
+
+        [Fact]
         public void PackageCallingAMissingApplicationTestIsUnresolved()
         {
             IApplicationTestDescriptor callee = Store("Callee");

@@ -1,3 +1,5 @@
+using System.Diagnostics;
+
 using Agilent.B1500.Test.Bench.ServiceInterface;
 using Xunit;
 
@@ -26,6 +28,19 @@ namespace Agilent.B1500.Test.Bench.Tests
             Assert.Equal(transform, reopened.Options.TracerTestOptions.TransformToFixedRange);
             Assert.Equal(7, reopened.Console.Iteration.MaxCount);
             Assert.Single(reopened.Console.ThermoTriggerList.ThermoTriggers);
+        }
+
+        [Fact]
+        public void ClosedBenchEndsTheThreadsItStarted()
+        {
+            int before = Process.GetCurrentProcess().Threads.Count;
+            for (int i = 0; i < 5; i++)
+            {
+                Provider.CloseTestBench();
+                Bench = (TestBench)Provider.CreateTestBench();
+            }
+            // Each bench starts the console's two workers and the application fixture's prefetch thread.
+            WaitFor(() => Process.GetCurrentProcess().Threads.Count < before + 5, "the closed benches' threads to end");
         }
     }
 }
