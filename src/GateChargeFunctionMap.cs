@@ -422,9 +422,8 @@ namespace Agilent.B1500.Test.Bench
         private static void AssertApplied()
         {
             var control = GateChargeAdapterPresetManager.Control;
-            // When no control is present the check passes, and later access through Qg will
-            // dereference a null control.
-            if (control != null && !control.Configurator.Applied)
+            // No control at all counts as not applied, since Qg reads through the control.
+            if (control == null || !control.Configurator.Applied)
             {
                 throw new Pr.ServiceInterface.GateChargeAdapterConfigurationException();
             }

@@ -41,9 +41,7 @@ namespace Agilent.B1500.Test.Bench
                 if ((desc == null) || (desc.ToString().Length == 0))
                     throw new DeviceCapacitanceSelectorUnitNotAssignedException();
 
-                // The callback is invoked a second time here, so the returned descriptor can
-                // differ from the one just checked.
-                return new DescriptorType(getUnit());
+                return new DescriptorType(desc);
             }
             catch (NlsException e)
             {

@@ -4,6 +4,7 @@ using Agilent.B1500.Scripting;
 using Agilent.B1500.Scripting.ServiceInterface;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Xml.Serialization;
 
 namespace Agilent.B1500.Test.Bench
@@ -272,8 +273,8 @@ namespace Agilent.B1500.Test.Bench
         }
 
         /// <summary>
-        /// Compares name, type, description and initial value only. Vector contents are not
-        /// compared, so two definitions that differ only in their vector values count as equal.
+        /// Compares name, type, description, initial value and the vector values; a missing vector
+        /// reads as { 0 }, as VectorInitialValue gives it.
         /// </summary>
         public bool IsEqual(GlobalVariableDefinition obj)
         {
@@ -283,7 +284,8 @@ namespace Agilent.B1500.Test.Bench
             return (IsStringEqual(obj.Name, Name)
                  && IsStringEqual(obj.Type, Type)
                  && IsStringEqual(obj.Description, Description)
-                 && IsStringEqual(obj.InitialValue, InitialValue));
+                 && IsStringEqual(obj.InitialValue, InitialValue)
+                 && (obj.vectorValue ?? new double[] { 0 }).SequenceEqual(vectorValue ?? new double[] { 0 }));
         }
 
         private static bool IsStringEqual(string str1, string str2)

@@ -157,9 +157,18 @@ public class IterationExecutable : AutoMarshalByRefObject,
     public void KillForce()
     {
         // use in emergency only
-        if (process != null)
+        // Read once, because WaitForExit or Kill may close and clear the process meanwhile; a
+        // process closed or gone by then needs no kill.
+        Process target = process;
+        if (target != null)
         {
-            process.Kill();
+            try
+            {
+                target.Kill();
+            }
+            catch (InvalidOperationException)
+            {
+            }
         }
     }
 

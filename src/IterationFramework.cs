@@ -533,7 +533,8 @@ public class IterationFramework : FunctionModule, IIterationFramework, ITestInfo
         return;
       }
       // 中止要求があるまで待機を続ける
-    } while (!aborting);
+      // The abort processor itself runs during an abort, so it is waited for until it exits.
+    } while (!aborting || executable == abortprocessor);
     try {
       // A kill failure is ignored, because the abort exception must still be thrown.
       executable.Kill();

@@ -110,6 +110,10 @@ namespace Agilent.B1500.Test.Bench
             this.tracerTest.Dispose();
             this.presetTest.Dispose();
             this.matrixManipulation.Dispose();
+            this.workingTestSetupChangeAsserter.Close();
+            this.workingTestSetupChangeSyncer.Close();
+            this.parameterChangeAsserter.Close();
+            this.parameterChangeSyncer.Close();
             this.applicationTest = null;
             this.primitiveTest = null;
             this.tracerTest = null;
@@ -170,12 +174,11 @@ namespace Agilent.B1500.Test.Bench
             {
                 try
                 {
-                    // IndexOf returns -1 when the value is not in the set. Indexing at -1 throws
-                    // IndexOutOfRangeException, which is not the ArgumentOutOfRangeException
-                    // caught here.
+                    // IndexOf returns -1 when the value is not in the set, and indexing at -1
+                    // throws IndexOutOfRangeException.
                     this.working = this.fixtures[Array.IndexOf(this.fixtures, value)];
                 }
-                catch (ArgumentOutOfRangeException)
+                catch (IndexOutOfRangeException)
                 {
                     throw new ArgumentException();
                 }

@@ -167,7 +167,8 @@ namespace Agilent.B1500.Test.Bench
             if (this.Enabled() == true)
             {
                 this.dispose = false;
-                if (polling == null)
+                // A thread that ended on an error is replaced.
+                if (polling == null || !polling.IsAlive)
                 {
                     polling = new Thread(this.Polling);
                     polling.Start();
@@ -265,8 +266,8 @@ namespace Agilent.B1500.Test.Bench
                     {
                         try
                         {
-                            // Any exception other than a timeout ends the thread for good; polling
-                            // resumes only after Restart.
+                            // Any exception other than a timeout ends the thread; polling resumes
+                            // on the next Start or Restart.
                             loop = this.QueryTemperature();
                         }
                         catch

@@ -94,6 +94,14 @@ namespace Agilent.B1500.Test.Bench.Tests
             Assert.Equal("IvTracer", Console.LastRecord.LeafTestSetup);
             Assert.Same(((TracerTestSetup)Tracer.Setup).QueryTrackedTrace(), Tracer.Analysis);
             Assert.NotNull(Tracer.Analysis);
+
+            // A recalled tracer record switches the tracer fixture to its setup and restarts the count.
+            object run = Tracer.Setup;
+            Bench.Fixtures.Working = Bench.Fixtures.PrimitiveTest;
+            Bench.Recall(Console.LastRecord);
+            Assert.Same(Tracer, Bench.Fixtures.Working);
+            Assert.NotSame(run, Tracer.Setup);
+            Assert.Equal(0, Console.Iteration.Count);
         }
 
         [Fact]

@@ -151,10 +151,23 @@ namespace Agilent.B1500.Test.Bench.Tests
         }
 
         [Fact]
-        public void SecondAbortKillsAHelperThatKeepsRunning()
+        public void AbortWaitsForTheAbortProcessorAndASecondAbortKillsAHelperThatKeepsRunning()
         {
-            string started = Path.Combine(folder, "started");
+            // An abort during a pass runs the abort processor to its end, however long it takes.
+            string cleaned = Path.Combine(folder, "cleaned");
             Console.Iteration.MaxCount = 1;
+            Console.Iteration.Abortprocessor.Path = WriteHelper("exec >/dev/null\nsleep 0.5\ntouch " + cleaned);
+            Console.StartIteration();
+            Assert.True(Console.DataReadyAsserter.WaitOne(Timeout));
+            Console.Abort();
+            Console.DataReadySyncer.Set();
+            Assert.Equal(0, AnswerUntilIdling());
+            Assert.IsType<IterationAbortedException>(Console.RuntimeException);
+            Assert.True(File.Exists(cleaned), "the abort processor was killed");
+            Console.Iteration.Abortprocessor.Path = string.Empty;
+
+            // A helper that keeps running is killed only by a second abort.
+            string started = Path.Combine(folder, "started");
             Console.Iteration.Preprocessor.Path = WriteHelper("touch " + started + "\nexec sleep 30");
             Console.StartIteration();
             WaitFor(() => File.Exists(started), "the helper to start");
