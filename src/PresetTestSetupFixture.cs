@@ -74,6 +74,7 @@ public class PresetTestSetupFixture : TestSetupFixture, IPresetTestSetupFixture 
   public void Dispose() {
     if (!disposed) {
       setupMutex.Close();
+      exportFileReady.Close();
       context = null;
       setupMutex = null;
       setup =  null;
