@@ -659,8 +659,7 @@ namespace Agilent.B1500.Test.Bench
                     if ( setup == null )
                         return;
 
-                    catalogMutex.WaitOne();
-                    try
+                    // catalogMutex is already held from the start of this method.
                     {
                         At.ApplicationTestCatalog catalog = At.ApplicationTestManager.Catalog;
                         At.ApplicationTestProfile profile = setup.Profile.TestProfile;
@@ -670,10 +669,6 @@ namespace Agilent.B1500.Test.Bench
                         int index = catalog.IndexOf( profile.Name );
                         if ( index >= 0 )
                             catalog.Remove( catalog[ index ] );
-                    }
-                    finally
-                    {
-                        catalogMutex.ReleaseMutex();
                     }
 
                     // Unwired only after the catalog removal succeeds; if that removal throws a
